@@ -1,0 +1,69 @@
+using Cyriren.Mdm.Compiler.CodeGenerator.ServerAssembly.Contexts;
+using Cyriren.Mdm.Metadata;
+using Cyriren.SearchEngine;
+using System;
+using System.Linq;
+using System.Text;
+
+namespace Cyriren.Mdm.Compiler.CodeGenerator.ServerAssembly;
+
+/// <summary>
+/// Emits "&lt;Entity&gt;EntityTypeDescriptor", which pairs the type name with a new
+/// "&lt;Entity&gt;Index" and builds a text query over searchable fields.
+/// </summary>
+internal class EntityTypeDescriptorClassGenerator : CodeGenerator<ServerAssembly.Contexts.EntityAssociatedTypesScript, Mdm.Metadata.RootMdmEntityType>
+{
+    public override void Build(Contexts.EntityAssociatedTypesScript content, Metadata.RootMdmEntityType entity)
+    {
+        var mainType = CSharpCodeFactory.Class(entity.Name + "EntityTypeDescriptor")
+            .Internal()
+            .BaseType("EntityTypeDescriptor<" + entity.Name + ">")
+            .WithProperties(
+                CSharpCodeFactory.Property<string>("TypeName")
+                    .Public()
+                    .Override()
+                    .GetWithExpression("\"" + entity.Name + "\""),
+                CSharpCodeFactory.Property<ISearchIndexDefinition>("SearchIndexDefinition")
+                    .Public()
+                    .Override()
+                    .Get()
+                    .WithInitializer("new " + entity.Name + "Index()")
+            );
+
+
+        // Joins one ContainsText clause per searchable property with "|", for example Name and
+        // Code give two clauses on separate lines.
+        StringBuilder v = new();
+        foreach (var property in entity.Properties.Where(x => x.UseForSearch))
+        {
+            // The separator goes before every clause except the first, so no dangling "|" is left.
+            if (v.Length != 0)
+            {
+                v.AppendLine("| ");
+            }
+            v.Append($"doc[\"{property.Name}\"].ContainsText(term)");
+        }
+
+        // A blank or null term produces the match-everything query; with no searchable properties
+        // the non-blank branch body would be empty.
+        mainType.AddMethod(CSharpCodeFactory.Func<Query>("BuildSimpleSearchQuery", true)
+                .Public()
+                .Override()
+                .WithParameters(CSharpCodeFactory.MethodParameter<string>("term", true)
+                )
+                .WithBody($"""
+
+                        var query = string.IsNullOrWhiteSpace(term)
+                            ? Query.Build(x => x.Any)
+                            : Query.Build(doc =>
+                                {v}
+                            );
+                        return query;
+""")
+        );
+
+        content.Using.Add(typeof(EntityTypeDescriptor<>).Namespace!);
+        content.Types.Add(mainType);
+
+    }
+}

@@ -1,0 +1,11 @@
+using Cyriren.Mdm.Metadata;
+
+namespace Cyriren.Mdm.Http.Api;
+
+internal class LoadAllModelsApiRequest
+{
+    /// <summary>
+    /// Being required, a body missing this member fails deserialization.
+    /// </summary>
+    public required string EntityType { get; init; }
+}

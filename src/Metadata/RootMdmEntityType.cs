@@ -1,0 +1,8 @@
+namespace Cyriren.Mdm.Metadata;
+
+using System.Collections.Immutable;
+
+/// <summary>
+/// Модель верхнего уровня, загружаемая из базы
+/// </summary>
+public record RootMdmEntityType : MdmEntityType;
