@@ -8,7 +8,6 @@ using Cyriren.Mdm.Events;
 using Cyriren.Mdm.Exceptions;
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Storage;
-using Cyriren.Search;
 
 namespace Cyriren.Mdm
 {

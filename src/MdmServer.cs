@@ -219,6 +219,11 @@ class MdmServer(IMdmStorage _mdmStorage,
     }
 
 
+    public async Task<GetAllVersionsResponse> GetAllVersions(GetAllVersionsRequest request, CancellationToken cancellationToken)
+    {
+        return new GetAllVersionsResponse { VersionsIds = await _mdmStorage.GetAllVersions(request.EntityType, request.EntityId, cancellationToken) };
+    }
+
     private static MdmEntity ConvertToMdmEntity(ModelEntity modelEntity)
       => new()
       {

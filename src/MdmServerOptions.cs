@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Cyriren.Search;
 
 namespace Cyriren.Mdm
 {

@@ -5,9 +5,7 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Cyriren.Mdm.Metadata;
-using Cyriren.Mdm.Services;
 using Cyriren.Mdm.Storage;
-using Cyriren.Search;
 
 namespace Cyriren.Mdm
 {

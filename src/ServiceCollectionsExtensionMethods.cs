@@ -36,7 +36,7 @@ public static class ServiceCollectionsExtensionMethods
         buildOptions?.Invoke(intOptions);
 
         // Runs after the bound "Mdm" section, so values set in code overlay configuration.
-        services.PostConfigure(intOptions.PostConfigure);
+        services.PostConfigure<MdmServerConfiguration>(intOptions.PostConfigure);
 
         services.AddDbContext<PostgreSqlMdmDbContext>((sp, contextOptions) =>
         {

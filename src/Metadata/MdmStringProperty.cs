@@ -1,6 +1,5 @@
 namespace Cyriren.Mdm.Metadata;
 
-using Cyriren.SearchEngine.Index;
 
 /// <summary>
 /// Строковой атрибут модели

@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.Logging;
-using Cyriren.Mdm.Server;
 
 namespace Cyriren.Mdm.Storage.EF;
 
@@ -264,6 +263,25 @@ internal class MdmStorage(MdmDbContext dbContext, ILogger<MdmStorage> logger) : 
         catch (Exception ex)
         {
             _logger.LogError(ex, "Ошибка при запросе версии сущности по идентификатору из СУБД");
+
+            throw;
+        }
+    }
+
+    /// <inheritdoc/>
+    public async Task<List<Guid>> GetAllVersions(string modelType, Guid id, CancellationToken cancellation)
+    {
+        try
+        {
+            return await _dbContext.ModelsVersions.AsNoTracking()
+                .Where(x => x.ModelId == id && _dbContext.Models.Any(m => m.Id == id && m.Type == modelType))
+                .OrderBy(x => x.Created)
+                .Select(x => x.Id)
+                .ToListAsync(cancellation);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Ошибка при запросе версий сущности из СУБД");
 
             throw;
         }

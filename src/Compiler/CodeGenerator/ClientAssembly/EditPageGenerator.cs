@@ -2,8 +2,8 @@ using System.Linq;
 using System.Collections.Generic;
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
-using Cyriren.CodeFactory.CSharp;
-using static Cyriren.CodeFactory.CSharp.CSharpCodeFactory;
+using Cyriren.Mdm.Compiler;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 using System;
 
 namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly

@@ -1,6 +1,6 @@
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
-using static Cyriren.CodeFactory.CSharp.CSharpCodeFactory;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 
 namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
-using static Cyriren.CodeFactory.CSharp.CSharpCodeFactory;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 using System;
 
 namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly

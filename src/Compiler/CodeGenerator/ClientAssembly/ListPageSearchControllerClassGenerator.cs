@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
-using static Cyriren.CodeFactory.CSharp.CSharpCodeFactory;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 
 namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly
 {

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using CSharpCodeFactory;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
 using Cyriren.Mdm.Metadata;
 

@@ -1,4 +1,4 @@
-using CSharpCodeFactory;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using CSharpCodeFactory;
+using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
 using Cyriren.Mdm.Metadata;
 
