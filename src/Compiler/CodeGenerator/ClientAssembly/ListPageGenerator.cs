@@ -26,9 +26,9 @@ namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly
                         CreateItemPageDelegate = x => new {entity.Name}ViewPage(x.Id, x.Text);
                         AddNewButton.ActionDelegate = () => Navigation.ShowPage(new {entity.Name}EditPage(null));
 
-                        RegisterBuildItemDelegate(x => new TextDescriptionItem<{entity.Name}ListItemModel>(x,
-                            getTextDelegate: x => x.Text,
-                            getDescriptionDelegate: x => x.Description));
+                        RegisterBuildItemDelegate(x => {(entity.ListItemLayout is TextWithDescriptionListItemLayout
+                            ? $"new TextDescriptionItem<{entity.Name}ListItemModel>(x, getTextDelegate: x => x.Text, getDescriptionDelegate: x => x.Description)"
+                            : $"new TextItem<{entity.Name}ListItemModel>(x, getTextDelegate: x => x.Text)")});
                     "));
 
             content.Using.Add("Cyriren.Presentation.Elements");

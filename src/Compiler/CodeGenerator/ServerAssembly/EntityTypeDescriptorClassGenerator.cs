@@ -34,14 +34,19 @@ internal class EntityTypeDescriptorClassGenerator : CodeGenerator<ServerAssembly
         // Joins one ContainsText clause per searchable property with "|", for example Name and
         // Code give two clauses on separate lines.
         StringBuilder v = new();
-        foreach (var property in entity.Properties.Where(x => x.UseForSearch))
+        // A nested reference is searched through the tokens that the index declares for its nested
+        // type's searchable properties, named "Parent_Child".
+        var tokenNames = entity.Properties.Where(x => x.UseForSearch).SelectMany(x => x is MdmNestedTypeReferenceProperty
+            ? x.FindReferenceType(entity)?.Properties.Where(p => p.UseForSearch).Select(p => $"{x.Name}_{p.Name}") ?? Enumerable.Empty<string>()
+            : new[] { x.Name });
+        foreach (var tokenName in tokenNames)
         {
             // The separator goes before every clause except the first, so no dangling "|" is left.
             if (v.Length != 0)
             {
                 v.AppendLine("| ");
             }
-            v.Append($"doc[\"{property.Name}\"].ContainsText(term)");
+            v.Append($"doc[\"{tokenName}\"].ContainsText(term)");
         }
 
         // A blank or null term produces the match-everything query; with no searchable properties
