@@ -245,14 +245,17 @@ namespace Cyriren.Presentation.Elements
         public string? Description => getDescriptionDelegate(model);
     }
 
-    public abstract class Field<TValue>(string label) : Element
+    public abstract class LabeledElement(string label) : Element
     {
         public string Label { get; } = label;
+    }
 
+    public abstract class Field<TValue>(string label) : LabeledElement(label)
+    {
         public TValue? Value { get; set; }
     }
 
-    public class TextInput(string label) : Field<string>(label)
+    public class TextInput(string label) : LabeledElement(label)
     {
         public string? Text { get; set; }
     }
@@ -263,12 +266,12 @@ namespace Cyriren.Presentation.Elements
 
     public class DecimalInput(string label) : Field<decimal?>(label);
 
-    public class Switcher(string label) : Field<bool>(label)
+    public class Switcher(string label) : LabeledElement(label)
     {
         public bool On { get; set; }
     }
 
-    public class TextField(string label) : Field<string>(label)
+    public class TextField(string label) : LabeledElement(label)
     {
         public string? Text { get; set; }
     }
