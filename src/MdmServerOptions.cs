@@ -9,7 +9,7 @@ namespace Cyriren.Mdm
     {
         private readonly IServiceCollection _services;
         
-        public int? ConnectionTimeoutInSeconds { get; set; } = 30;
+        public int? ConnectionTimeoutInSeconds { get; set; }
 
         internal MdmServerOptions(IServiceCollection services)
         {

@@ -86,10 +86,10 @@ namespace Cyriren.Mdm.Compiler
             {
                 var typeCode = Type.GetTypeCode(type);
 
-                // Enums report the TypeCode of their underlying type, so an enum such as DayOfWeek
-                // maps to "int" rather than its own name. Other non-primitive types fall back to
-                // type.Name, and System.Object reaches the switch as "object".
-                if (typeCode == TypeCode.Empty || typeCode == TypeCode.Object && type != typeof(object))
+                // Enums report the TypeCode of their underlying type, so they are named by
+                // type.Name like other non-primitive types; System.Object reaches the switch as
+                // "object".
+                if (type.IsEnum || typeCode == TypeCode.Empty || typeCode == TypeCode.Object && type != typeof(object))
                 {
                     return type.Name;
                 }

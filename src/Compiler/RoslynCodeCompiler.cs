@@ -112,15 +112,15 @@ namespace Cyriren.Mdm.Compiler
             
             foreach (var diagnostic in diagnostics)
             {
-                // Diagnostics without a source location, such as reference problems, are dropped,
-                // so a failed build can come back with an empty Errors list.
-                if (diagnostic.Severity == messageType && diagnostic.Location.IsInSource)
+                // Diagnostics without a source location, such as reference problems, keep the
+                // positions at 0.
+                if (diagnostic.Severity == messageType)
                 {
                     var lineSpan = diagnostic.Location.GetLineSpan();
                     result.Add(new CodeCompilationMessage
                     {
                         Description = diagnostic.GetMessage(),
-                        Code = diagnostic.Descriptor.Category,
+                        Code = diagnostic.Id,
                         StartLine = lineSpan.StartLinePosition.Line,
                         StartLinePosition = lineSpan.StartLinePosition.Character,
                         EndLine = lineSpan.EndLinePosition.Line,

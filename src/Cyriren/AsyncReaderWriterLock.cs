@@ -56,9 +56,17 @@ namespace Cyriren
             }
             else
             {
-                // Cancellation here abandons only the wait. The write semaphore is still held and
-                // must be released by the caller.
-                await Task.Run(async () => { await _readsTask; }, cancellation);
+                // Cancellation abandons the wait and gives the write semaphore back, since the
+                // caller does not get the lock.
+                try
+                {
+                    await _readsTask.WaitAsync(cancellation);
+                }
+                catch (OperationCanceledException)
+                {
+                    _writeSemaphore.Release();
+                    throw;
+                }
             }
         }
 

@@ -2,6 +2,9 @@ using System.Net.Http.Json;
 using System.Runtime.Loader;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using Cyriren.Mdm.Compiler;
+using Cyriren.Mdm.Storage;
 
 namespace Cyriren.Mdm.Tests;
 
@@ -47,7 +50,31 @@ public class ModulesTests : IAsyncLifetime
         var plugin = assembly.GetType("TestModule.TestModulePlugin")!;
         Assert.Contains(plugin.GetInterfaces(), x => x.FullName == "Cyriren.IPlugin");
         context.Unload();
+
+        // A change in letter case alone is a change: it is published and compiled again.
+        Assert.True(await Post(client, "/mdm/modules/save", new { ModuleJson = _module.Replace("\"Name\": \"TestModule\"", "\"Name\": \"TESTMODULE\"") }));
+        Assert.True(await Post(client, "/mdm/modules/publish", new { ModuleBundleId = "Mdm.TestModule" }));
+        Assert.Equal("TESTMODULE", Assert.Single(await Runtimes(client)).GetProperty("name").GetString());
     }
+
+    [Fact]
+    public async Task ModulesStorage_TakesOneCallAtATime_AndAWriterStopsWaitingOnCancellation()
+    {
+        await using var scope = _host.Services.CreateAsyncScope();
+        var storage = scope.ServiceProvider.GetRequiredService<IModulesStorage>();
+        await Task.WhenAll(Enumerable.Range(0, 10).Select(Task (_) => storage.LoadAllPublishedModules(default)).Append(storage.LoadDraft("Mdm.TestModule", "alice", default)));
+
+        var readersWriterLock = new AsyncReaderWriterLock();
+        await readersWriterLock.EnterReadLock();
+        using var cancellation = new CancellationTokenSource(TimeSpan.FromMilliseconds(100));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => readersWriterLock.EnterWriteLock(cancellation.Token).WaitAsync(TimeSpan.FromSeconds(10)));
+        readersWriterLock.ReleaseReadLock();
+        await readersWriterLock.EnterWriteLock().WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void GeneratedMembersOfAnEnumType_TakeTheEnumName()
+        => Assert.Equal("DayOfWeek", CSharpCodeFactory.Property<DayOfWeek>("Day").TypeName);
 
     [Fact]
     public async Task ModuleEntityTypes_AreSearchedThroughTheirSearchableTokens_AfterARestart()
@@ -59,15 +86,22 @@ public class ModulesTests : IAsyncLifetime
         // A property named like the page's Title does not compile in the client code.
         broken["Entities"]![1]!["Properties"]![0]!["Name"] = "Title";
         broken["Entities"]![1]!["ListItemLayout"]!["TextProperty"] = "Title";
+        // An entity type with no searchable property compiles too, and any query finds all of it.
+        var unsearched = JsonNode.Parse(_module)!;
+        unsearched["BundleId"] = "Mdm.Unsearched";
+        unsearched["Name"] = "Unsearched";
+        unsearched["Entities"] = new JsonArray(unsearched["Entities"]![1]!.DeepClone());
+        unsearched["Entities"]![0]!["Name"] = "Sticker";
+        unsearched["Entities"]![0]!["Properties"]![0]!["UseForSearch"] = false;
 
-        foreach (var (json, bundle) in new[] { (_module, "Mdm.TestModule"), (broken.ToJsonString(), "Mdm.Broken") })
+        foreach (var (json, bundle) in new[] { (_module, "Mdm.TestModule"), (broken.ToJsonString(), "Mdm.Broken"), (unsearched.ToJsonString(), "Mdm.Unsearched") })
         {
             Assert.True(await Post(client, "/mdm/modules/save", new { ModuleJson = json }));
             Assert.True(await Post(client, "/mdm/modules/publish", new { ModuleBundleId = bundle }));
         }
 
         var restarted = _host.WithWebHostBuilder(_ => { }).Client();
-        Assert.Equal(["Mdm.TestModule"], (await Runtimes(restarted)).Select(x => x.GetProperty("id").GetString()));
+        Assert.Equal(["Mdm.TestModule", "Mdm.Unsearched"], (await Runtimes(restarted)).Select(x => x.GetProperty("id").GetString()));
 
         var id = Guid.NewGuid();
         await restarted.Save("TestEntity", id, new
@@ -76,8 +110,11 @@ public class ModulesTests : IAsyncLifetime
             Address = new { Country = "Norway", Location = "Bergen" }
         });
 
-        async Task<int> Found(string query)
-            => (await restarted.Post("/mdm/search/simple", new { EntityType = "TestEntity", Query = query })).GetProperty("entities").GetArrayLength();
+        var stickerId = Guid.NewGuid();
+        await restarted.Save("Sticker", stickerId, new { Id = stickerId, Caption = "red" });
+
+        async Task<int> Found(string query, string type = "TestEntity")
+            => (await restarted.Post("/mdm/search/simple", new { EntityType = type, Query = query })).GetProperty("entities").GetArrayLength();
 
         Assert.Equal(1, await Found("north"));
         Assert.Equal(1, await Found("bergen"));
@@ -85,5 +122,6 @@ public class ModulesTests : IAsyncLifetime
         Assert.Equal(1, await Found("Да"));
         Assert.Equal(0, await Found("wholesale"));
         Assert.Equal(0, await Found("norway"));
+        Assert.Equal(1, await Found("zzz", "Sticker"));
     }
 }

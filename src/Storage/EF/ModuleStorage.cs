@@ -14,8 +14,9 @@ namespace Cyriren.Mdm.Storage.EF
     internal class ModuleStorage : IModulesStorage
     {
         /// <summary>
-        /// The context is shared by every method here, and the lock below serialises writes made
-        /// through this instance only; another instance or process is not held back by it.
+        /// The context is shared by every method here and runs one operation at a time, so the lock
+        /// below serialises every call made through this instance; another instance or process is
+        /// not held back by it.
         /// </summary>
         private readonly MdmDbContext _dbContext;
         private readonly ILogger<ModuleStorage> _logger;
@@ -38,9 +39,8 @@ namespace Cyriren.Mdm.Storage.EF
         /// </summary>
         public async Task<List<ModulePublicationEntity>> LoadAllPublishedModules(CancellationToken cancellationToken)
         {
-            // A read lock lets several loads run together but waits while a save holds the write
-            // lock.
-            await _lock.EnterReadLock();
+            // The shared context takes one operation at a time, so loads hold the write lock too.
+            await _lock.EnterWriteLock();
             try
             {
                 // Only non-archived publications are returned, so each module contributes its
@@ -62,7 +62,7 @@ namespace Cyriren.Mdm.Storage.EF
             {
                 // Released in finally so a failed query or cancellation never leaves later writers
                 // waiting.
-                _lock.ReleaseReadLock();
+                _lock.ReleaseWriteLock();
             }
         }
 
@@ -96,13 +96,12 @@ namespace Cyriren.Mdm.Storage.EF
 
                 // проверяем возможность обновления модулей
                 var latestPublication = await _dbContext.ModulesPublications.Where(x => x.ModuleBundleId == publication.ModuleBundleId).OrderByDescending(x => x.VersionNumber).FirstOrDefaultAsync(cancellationToken);
-                // The comparison ignores case, so content that differs only in letter case counts
-                // as unchanged; in that case nothing is saved, the version stays and the lock is
-                // not cleared.
+                // Content that is exactly the same counts as unchanged; in that case nothing is
+                // saved, the version stays and the lock is not cleared.
                 if (latestPublication != null)
                 {
                     // игнорируем модуль без изменений
-                    if (publication.ContentJson.Equals(latestPublication.ContentJson, StringComparison.OrdinalIgnoreCase))
+                    if (publication.ContentJson.Equals(latestPublication.ContentJson, StringComparison.Ordinal))
                         return;
                     // помечаем предыдущую модель как архивную
                     latestPublication.IsArchived = true;
@@ -147,11 +146,19 @@ namespace Cyriren.Mdm.Storage.EF
         /// </summary>
         public async Task<ModuleDraftEntity> LoadDraft(string moduleBundleId, string userName, CancellationToken cancellationToken)
         {
-            // Reads without the lock; a draft is keyed by bundle and owner, and the result is null
-            // when that user has no draft.
-            return await _dbContext.ModulesDrafts
-                .AsNoTracking()
-                .Where(x => x.ModuleBundleId == moduleBundleId && x.Owner == userName).FirstOrDefaultAsync(cancellationToken);
+            // A draft is keyed by bundle and owner, and the result is null when that user has no
+            // draft.
+            await _lock.EnterWriteLock();
+            try
+            {
+                return await _dbContext.ModulesDrafts
+                    .AsNoTracking()
+                    .Where(x => x.ModuleBundleId == moduleBundleId && x.Owner == userName).FirstOrDefaultAsync(cancellationToken);
+            }
+            finally
+            {
+                _lock.ReleaseWriteLock();
+            }
         }
 
 

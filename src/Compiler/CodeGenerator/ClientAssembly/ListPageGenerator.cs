@@ -1,6 +1,7 @@
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
 using static Cyriren.Mdm.Compiler.CSharpCodeFactory;
+using Microsoft.CodeAnalysis.CSharp;
 
 namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly
 {
@@ -20,7 +21,7 @@ namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly
                 .WithConstructor(Constructor()
                     .Public()
                     .WithBody($@"
-                        Title = ""{entity.CollectionDisplayName}"";
+                        Title = {SymbolDisplay.FormatLiteral(entity.CollectionDisplayName, true)};
                         Filtering.ShowFilterPanel(hideSearchButton: true);
                         HeaderActionPanel.Buttons.Add(AddNewButton);
                         CreateItemPageDelegate = x => new {entity.Name}ViewPage(x.Id, x.Text);

@@ -5,6 +5,7 @@ using System.Linq;
 using Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly.Contexts;
 using Cyriren.Mdm.Metadata;
 using Cyriren.Mdm.Utils.ContentBuilder;
+using Microsoft.CodeAnalysis.CSharp;
 
 namespace Cyriren.Mdm.Compiler.CodeGenerator.ClientAssembly;
 
@@ -125,8 +126,8 @@ internal class PluginGenerator : CodeGenerator<ClientScript, MdmModule>
     }
     
     /// <summary>
-    /// CollectionDisplayName is inserted unescaped inside a string literal, so a quote or backslash
-    /// in it would break the generated code. The button is skipped when there is no root page.
+    /// CollectionDisplayName is written as an escaped string literal. The button is skipped when
+    /// there is no root page.
     /// </summary>
     private static string GetAddNavigationButtonStatement(MdmEntityType entityType)
     {
@@ -135,7 +136,7 @@ internal class PluginGenerator : CodeGenerator<ClientScript, MdmModule>
                              new NavigationButton 
                              { 
                                  Icon = PanelIconType.Circle,
-                                 Text = "{{entityType.CollectionDisplayName}}",
+                                 Text = {{SymbolDisplay.FormatLiteral(entityType.CollectionDisplayName, true)}},
                                  CreatePageDelegate = () => new {{entityType.Name}}ListPage()
                              });
                  """;
@@ -167,7 +168,7 @@ internal class PluginGenerator : CodeGenerator<ClientScript, MdmModule>
     private static string GetRemoveNavigationButtonStatement(MdmEntityType entityType)
     {
         return $$"""
-                button = application.RootPage?.NavigationPanel.NavigationButtons.FirstOrDefault(x => x.Text == "{{entityType.CollectionDisplayName}}");
+                button = application.RootPage?.NavigationPanel.NavigationButtons.FirstOrDefault(x => x.Text == {{SymbolDisplay.FormatLiteral(entityType.CollectionDisplayName, true)}});
                             if (button is not null)
                             {
                                 application.RootPage!.NavigationPanel.NavigationButtons.Remove(button);

@@ -53,8 +53,8 @@ internal class EntitySearchIndexClassGenerator : CodeGenerator<ServerAssembly.Co
             
         }
 
-        // With no searchable properties the body has no yield statement, so the generated method
-        // would not be an iterator.
+        // With no searchable properties "yield break" keeps the generated method an iterator.
+        if (tokenStatements.Count == 0) tokenStatements.Add("yield break;");
         mainType.AddMethod(CSharpCodeFactory.Func("BuildTokens", "IEnumerable<ITokenDefinitionBuilder<" + entity.Name + ">>")
             .Private()
             .WithParameters(CSharpCodeFactory.MethodParameter("builder", "ITokenDefinitionsBuilder<" + entity.Name + ">"))

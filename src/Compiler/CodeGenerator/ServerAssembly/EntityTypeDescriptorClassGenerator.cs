@@ -49,8 +49,9 @@ internal class EntityTypeDescriptorClassGenerator : CodeGenerator<ServerAssembly
             v.Append($"doc[\"{tokenName}\"].ContainsText(term)");
         }
 
-        // A blank or null term produces the match-everything query; with no searchable properties
-        // the non-blank branch body would be empty.
+        // A blank or null term produces the match-everything query, and so does any term when
+        // there is no searchable property to look in.
+        if (v.Length == 0) v.Append("doc.Any");
         mainType.AddMethod(CSharpCodeFactory.Func<Query>("BuildSimpleSearchQuery", true)
                 .Public()
                 .Override()

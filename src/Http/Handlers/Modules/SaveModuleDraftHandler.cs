@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
 using Cyriren.Mdm.Http.Api.Modules;
 using Cyriren.Mdm.Metadata;
 
@@ -13,13 +14,14 @@ internal class SaveModuleDraftHandler : MdmHttpRequestHandler
     public override void Map(WebApplication app, string routePrefix)
     {
         app.MapPost(routePrefix + Http.Api.Routes.Modules.Save,
-            [Authorize(Roles = "MdmEditor, Admin")] async ([FromBody] SaveModuleDraftApiRequest apiRequest, HttpContext context, IMdmModulesService modulesService, IMdmServerConfiguration configuration, CancellationToken cancellation) => await SaveModuleDraft(apiRequest, context, modulesService, configuration, cancellation));
+            [Authorize(Roles = "MdmEditor, Admin")] async ([FromBody] SaveModuleDraftApiRequest apiRequest, HttpContext context, IMdmModulesService modulesService, IMdmServerConfiguration configuration, ILogger<SaveModuleDraftHandler> logger, CancellationToken cancellation) => await SaveModuleDraft(apiRequest, context, modulesService, configuration, logger, cancellation));
     }
 
     /// <summary>
-    /// Deserializes the draft from a JSON string and saves it; any failure becomes IsSuccess false.
+    /// Deserializes the draft from a JSON string and saves it; any failure is logged and becomes
+    /// IsSuccess false.
     /// </summary>
-    private static async Task<SaveModuleDraftApiResponse> SaveModuleDraft(SaveModuleDraftApiRequest apiRequest, HttpContext context, IMdmModulesService modulesService, IMdmServerConfiguration configuration, CancellationToken cancellationToken)
+    private static async Task<SaveModuleDraftApiResponse> SaveModuleDraft(SaveModuleDraftApiRequest apiRequest, HttpContext context, IMdmModulesService modulesService, IMdmServerConfiguration configuration, ILogger logger, CancellationToken cancellationToken)
     {
         try
         {
@@ -34,9 +36,10 @@ internal class SaveModuleDraftHandler : MdmHttpRequestHandler
                 IsSuccess = true
             };
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Careful to not expose sensitive exception messages to clients
+            // Careful to not expose sensitive exception messages to clients; the log keeps them.
+            logger.LogError(ex, "Ошибка при сохранении черновика модуля");
             return new SaveModuleDraftApiResponse()
             {
                 IsSuccess = false
