@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace Cyriren.Mdm.Http.Handlers
 {
-    class GetAllVersions : MdmHttpRequestHandler
+    class GetAllVersionsHandler : MdmHttpRequestHandler
     {
         public override void Map(Microsoft.AspNetCore.Builder.WebApplication app, string routePrefix)
         {
