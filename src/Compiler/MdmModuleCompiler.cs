@@ -28,9 +28,9 @@ namespace Cyriren.Mdm.Compiler
 
             #region Server
 
-            CodeGenerator.ServerAssembly.Contexts.ServerScript n = new CodeGenerator.ServerAssembly.Contexts.ServerScript();
-            ((ISyncContentBuilder)_contentBuilder).Build(n, module);
-            var sourceCodeServer = n.BuildCodeText();
+            CodeGenerator.ServerAssembly.Contexts.ServerScript serverScript = new CodeGenerator.ServerAssembly.Contexts.ServerScript();
+            _contentBuilder.Build(serverScript, module);
+            var sourceCodeServer = serverScript.BuildCodeText();
             // Server and client parts share the assembly name "Plugin." + BundleId; only the
             // reference profile differs, so they stay two separate assemblies.
             CodeCompilationResult serverCompilationResult = await _compiler.Compile(sourceCodeServer, ("Plugin." + module.BundleId), CompilationProfile.Server, cancellationToken);
@@ -39,9 +39,9 @@ namespace Cyriren.Mdm.Compiler
 
             #region Client
 
-            CodeGenerator.ClientAssembly.Contexts.ClientScript t = new CodeGenerator.ClientAssembly.Contexts.ClientScript();
-            ((ISyncContentBuilder)_contentBuilder).Build(t, module);
-            var sourceCodeClient = t.BuildCodeText();
+            CodeGenerator.ClientAssembly.Contexts.ClientScript clientScript = new CodeGenerator.ClientAssembly.Contexts.ClientScript();
+            _contentBuilder.Build(clientScript, module);
+            var sourceCodeClient = clientScript.BuildCodeText();
             // Runs only after the server build finishes; a failed server build does not stop the
             // client build.
             CodeCompilationResult clientCompilationResult = await _compiler.Compile(sourceCodeClient, ("Plugin." + module.BundleId), CompilationProfile.Client, cancellationToken);

@@ -20,8 +20,8 @@ internal static class PropertiesExtensionMethods
             PropertyType.Boolean => "bool?",
             PropertyType.Integer => "long?",
             PropertyType.Decimal => "decimal?",
-            PropertyType.NestedTypeReference => ((MdmNestedTypeReferenceProperty)(object)property).ReferenceType + "?",
-            PropertyType.NestedTypeReferenceCollection => "IReadOnlyList<" + ((MdmNestedTypeReferenceCollectionProperty)(object)property).ReferenceType + ">?",
+            PropertyType.NestedTypeReference => ((MdmNestedTypeReferenceProperty)property).ReferenceType + "?",
+            PropertyType.NestedTypeReferenceCollection => "IReadOnlyList<" + ((MdmNestedTypeReferenceCollectionProperty)property).ReferenceType + ">?",
             _ => throw new NotSupportedException()
         };
     }
@@ -39,8 +39,8 @@ internal static class PropertiesExtensionMethods
             PropertyType.Boolean => CSharpCodeFactory.Property(property.Name, "Switcher").Public().Get().WithInitializer($"new (\"{property.DisplayName}?\")"),
             PropertyType.Integer => CSharpCodeFactory.Property(property.Name, "NumberInput").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
             PropertyType.Decimal => CSharpCodeFactory.Property(property.Name, "DecimalInput").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
-            PropertyType.NestedTypeReference => CSharpCodeFactory.Property(property.Name, "ObjectEditor<" + ((MdmNestedTypeReferenceProperty)(object)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
-            PropertyType.NestedTypeReferenceCollection => CSharpCodeFactory.Property(property.Name, "CollectionEditor<" + ((MdmNestedTypeReferenceCollectionProperty)(object)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
+            PropertyType.NestedTypeReference => CSharpCodeFactory.Property(property.Name, "ObjectEditor<" + ((MdmNestedTypeReferenceProperty)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
+            PropertyType.NestedTypeReferenceCollection => CSharpCodeFactory.Property(property.Name, "CollectionEditor<" + ((MdmNestedTypeReferenceCollectionProperty)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
             _ => throw new NotSupportedException()
         };
     }
@@ -58,8 +58,8 @@ internal static class PropertiesExtensionMethods
             PropertyType.Boolean => CSharpCodeFactory.Property(property.Name, "TextField").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
             PropertyType.Integer => CSharpCodeFactory.Property(property.Name, "TextField").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
             PropertyType.Decimal => CSharpCodeFactory.Property(property.Name, "TextField").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
-            PropertyType.NestedTypeReference => CSharpCodeFactory.Property(property.Name, "ItemField<" + ((MdmNestedTypeReferenceProperty)(object)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
-            PropertyType.NestedTypeReferenceCollection => CSharpCodeFactory.Property(property.Name, "CollectionViewer<" + ((MdmNestedTypeReferenceCollectionProperty)(object)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
+            PropertyType.NestedTypeReference => CSharpCodeFactory.Property(property.Name, "ItemField<" + ((MdmNestedTypeReferenceProperty)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
+            PropertyType.NestedTypeReferenceCollection => CSharpCodeFactory.Property(property.Name, "CollectionViewer<" + ((MdmNestedTypeReferenceCollectionProperty)property).ReferenceType + ">").Public().Get().WithInitializer($"new (\"{property.DisplayName}\")"),
             _ => throw new NotSupportedException()
         };
     }
