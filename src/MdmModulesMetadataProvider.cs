@@ -13,12 +13,12 @@ namespace Cyriren.Mdm
     /// </summary>
     internal class MdmModulesMetadataProvider : IMdmMetadataProvider
     {
-        private readonly IMdmRuntimeService _modulesService;
+        private readonly IMdmRuntimeService _runtimeService;
         private readonly AsyncLazy<IReadOnlyDictionary<string, IEntityTypeDescriptor>> _map;
 
-        public MdmModulesMetadataProvider(IMdmRuntimeService modulesService)
+        public MdmModulesMetadataProvider(IMdmRuntimeService runtimeService)
         {
-            _modulesService = modulesService;
+            _runtimeService = runtimeService;
             _map = new AsyncLazy<IReadOnlyDictionary<string, IEntityTypeDescriptor>>(BuildMap);
         }
 
@@ -53,11 +53,11 @@ namespace Cyriren.Mdm
         private async Task<IReadOnlyDictionary<string, IEntityTypeDescriptor>> BuildMap(CancellationToken cancellationToken)
         {
             var result = new Dictionary<string, IEntityTypeDescriptor>();
-            var modulesContainers = await _modulesService.GetModules(cancellationToken);
+            var runtimes = await _runtimeService.GetModules(cancellationToken);
             
-            foreach (var moduleContainer in modulesContainers)
+            foreach (var runtime in runtimes)
             {
-                foreach (var entityDescriptor in moduleContainer.Entities)
+                foreach (var entityDescriptor in runtime.Entities)
                 {
                     result[entityDescriptor.TypeName] = entityDescriptor;
                 }

@@ -91,14 +91,14 @@ namespace Cyriren.Mdm
         /// </summary>
         public async Task SaveDraft(MdmModule module, CancellationToken cancellationToken)
         {
-            var decodedModuleJson = JsonSerializer.Serialize(module, _configuration.Value?.JsonOptions);
+            var moduleJson = JsonSerializer.Serialize(module, _configuration.Value?.JsonOptions);
 
             var draftEntity = new ModuleDraftEntity
             {
                 ModuleBundleId = module.BundleId,
                 ModuleName = module.Name,
                 BaseVersionNumber = module.BaseVersionNumber,
-                ContentJson = decodedModuleJson,
+                ContentJson = moduleJson,
                 Owner = _requestContextService.UserName
             };
             

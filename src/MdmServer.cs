@@ -92,8 +92,8 @@ class MdmServer(IMdmStorage _mdmStorage,
         // not applied.
         if (searchIndex is null)
         {
-            var list1 = await _mdmStorage.LoadAllEntities(request.EntityType, cancellation);
-            var items = list1.ConvertAll(x =>
+            var modelEntities = await _mdmStorage.LoadAllEntities(request.EntityType, cancellation);
+            var items = modelEntities.ConvertAll(x =>
             {
                 return ConvertToMdmEntity(x);
             });
@@ -124,13 +124,13 @@ class MdmServer(IMdmStorage _mdmStorage,
         if (documentIds.Count == 0)
             return new SearchModelsResponse() { Entities = [] };
 
-        var list2 = await _mdmStorage.GetEntitiesByIds(request.EntityType, documentIds, cancellation);
+        var foundEntities = await _mdmStorage.GetEntitiesByIds(request.EntityType, documentIds, cancellation);
 
         // IndexOf makes this sort quadratic in the result size; ids the index returned but storage
         // no longer holds simply drop out.
-        list2.Sort((x, y) => documentIds.IndexOf(x.Id).CompareTo(documentIds.IndexOf(y.Id)));
+        foundEntities.Sort((x, y) => documentIds.IndexOf(x.Id).CompareTo(documentIds.IndexOf(y.Id)));
 
-        return new SearchModelsResponse() { Entities = list2.Select(ConvertToMdmEntity).ToList() };
+        return new SearchModelsResponse() { Entities = foundEntities.Select(ConvertToMdmEntity).ToList() };
     }
 
     public async Task<SaveModelResponse> Save(SaveModelRequest request, CancellationToken cancellation)

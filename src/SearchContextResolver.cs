@@ -19,7 +19,7 @@ internal class SearchContextResolver : IAsyncSearchContextResolver
 
     public async Task<ISearchContext?> GetContext(string indexName, CancellationToken cancellationToken)
     {
-        var iSearchIndex = await _searchIndexManager.GetSearchIndex(indexName, cancellationToken);
-        return iSearchIndex?.GetSearchContext();
+        var searchIndex = await _searchIndexManager.GetSearchIndex(indexName, cancellationToken);
+        return searchIndex?.GetSearchContext();
     }
 }

@@ -32,11 +32,11 @@ public static class ServiceCollectionsExtensionMethods
         services.AddOptions<MdmServerConfiguration>()
                 .BindConfiguration("Mdm");
 
-        var intOptions = new MdmServerOptions(services);
-        buildOptions?.Invoke(intOptions);
+        var serverOptions = new MdmServerOptions(services);
+        buildOptions?.Invoke(serverOptions);
 
         // Runs after the bound "Mdm" section, so values set in code overlay configuration.
-        services.PostConfigure<MdmServerConfiguration>(intOptions.PostConfigure);
+        services.PostConfigure<MdmServerConfiguration>(serverOptions.PostConfigure);
 
         services.AddDbContext<PostgreSqlMdmDbContext>((sp, contextOptions) =>
         {

@@ -160,8 +160,8 @@ namespace Cyriren.Mdm.Compiler
 
         public static MethodParameterFactory MethodParameter<T>(string parameterName, bool nullableReferencePropertyType = false)
         {
-            var propyertyTypeName = GetTypeName(typeof(T), nullableReferencePropertyType);
-            return new MethodParameterFactory(parameterName, propyertyTypeName);
+            var parameterTypeName = GetTypeName(typeof(T), nullableReferencePropertyType);
+            return new MethodParameterFactory(parameterName, parameterTypeName);
         }
 
         public static NamespaceFactory Namespace(string namespaceName)
@@ -563,12 +563,12 @@ namespace Cyriren.Mdm.Compiler
                 {
                     // The declaration always has exactly one variable, created in the builder
                     // above, so First() cannot fail here.
-                    var vunstT = syntax.Declaration.Variables.First();
-                    var vunst = syntax.Declaration.WithVariables(
+                    var variable = syntax.Declaration.Variables.First();
+                    var declaration = syntax.Declaration.WithVariables(
                         SyntaxFactory.SingletonSeparatedList(
-                            vunstT.WithInitializer(
+                            variable.WithInitializer(
                                 SyntaxFactory.EqualsValueClause(SyntaxFactory.ParseExpression(InitializationExpression)))));
-                    syntax = syntax.WithDeclaration(vunst);
+                    syntax = syntax.WithDeclaration(declaration);
                 }
 
                 return syntax;

@@ -25,20 +25,19 @@ namespace Cyriren.Mdm.Compiler
         {
             // Any profile other than Server gets the client references.
             MetadataReference[] references = profile == CompilationProfile.Server ? await this._serverReferences.GetValue(cancellationToken) : await this._clientReferences.GetValue(cancellationToken);
-            var res = await CompileCore(source, assemblyName, references, cancellationToken);
-            return res;
+            return await CompileCore(source, assemblyName, references, cancellationToken);
         }
         
         /// <summary>
-        /// Returns the zero-based index of the first line containing tmp, or -1 when no line does.
+        /// Returns the zero-based index of the first line containing fragment, or -1 when no line does.
         /// </summary>
-        private int GetLineNumber(string text, string tmp)
+        private int GetLineNumber(string text, string fragment)
         {
             var lines = Regex.Split(text, "\r\n|\r|\n");
 
             for (int i = 0; i < lines.Length; i++)
             {
-                if (lines[i].Contains(tmp))
+                if (lines[i].Contains(fragment))
                 {
                     return i;
                 }
@@ -61,9 +60,9 @@ namespace Cyriren.Mdm.Compiler
             return Regex.Split(text, "\r\n|\r|\n").Length;
         }
         
-        public static UsingDirectiveSyntax ToUsingDirective(string inUsing)
+        public static UsingDirectiveSyntax ToUsingDirective(string namespaceName)
         {
-            return SyntaxFactory.UsingDirective(SyntaxFactory.ParseName(inUsing).WithLeadingTrivia(SyntaxFactory.Space)).WithTrailingTrivia(SyntaxFactory.CarriageReturnLineFeed);
+            return SyntaxFactory.UsingDirective(SyntaxFactory.ParseName(namespaceName).WithLeadingTrivia(SyntaxFactory.Space)).WithTrailingTrivia(SyntaxFactory.CarriageReturnLineFeed);
         }
         
         private Task<CodeCompilationResult> CompileCore(string source, string assemblyName, MetadataReference[] references, CancellationToken cancel)
@@ -83,24 +82,24 @@ namespace Cyriren.Mdm.Compiler
                     {
                         // The PDB is emitted into a stream that is discarded; only the assembly
                         // bytes are returned.
-                        var msgs = compilation.Emit(stream, pdbStream, options: null, cancellationToken: cancel);
+                        var emitResult = compilation.Emit(stream, pdbStream, options: null, cancellationToken: cancel);
                         // A cancelled build returns failure with no diagnostics and no assembly.
                         if (cancel.IsCancellationRequested)
                         {
                             return new CodeCompilationResult { Success = false };
                         }
-                        if (!msgs.Success)
+                        if (!emitResult.Success)
                         {
                             return new CodeCompilationResult
                             {
                                 Success = false,
-                                Errors = this.ConvertMessages(msgs.Diagnostics, DiagnosticSeverity.Error),
-                                Warnings = this.ConvertMessages(msgs.Diagnostics, DiagnosticSeverity.Warning)
+                                Errors = this.ConvertMessages(emitResult.Diagnostics, DiagnosticSeverity.Error),
+                                Warnings = this.ConvertMessages(emitResult.Diagnostics, DiagnosticSeverity.Warning)
                             };
                         }
                         // Assembly is set only on success; warnings are still reported alongside
                         // it.
-                        return new CodeCompilationResult { Success = true, Assembly = stream.ToArray(), Errors = this.ConvertMessages(msgs.Diagnostics, DiagnosticSeverity.Error), Warnings = this.ConvertMessages(msgs.Diagnostics, DiagnosticSeverity.Warning) };
+                        return new CodeCompilationResult { Success = true, Assembly = stream.ToArray(), Errors = this.ConvertMessages(emitResult.Diagnostics, DiagnosticSeverity.Error), Warnings = this.ConvertMessages(emitResult.Diagnostics, DiagnosticSeverity.Warning) };
                     }
                 }
             });
@@ -212,11 +211,11 @@ namespace Cyriren.Mdm.Compiler
                 var refs = this.BuildStaticReferences();
 
                 // Product libraries are expected beside the host application.
-                var sseRoot = AppContext.BaseDirectory;
+                var baseDirectory = AppContext.BaseDirectory;
 
                 // The server profile sees the search engine and Mdm libraries but not the
                 // client-side ones.
-                refs.AddRange([MetadataReference.CreateFromFile(Path.Combine(sseRoot, "Cyriren.SearchEngine.dll")), MetadataReference.CreateFromFile(Path.Combine(sseRoot, "Cyriren.Mdm.dll"))
+                refs.AddRange([MetadataReference.CreateFromFile(Path.Combine(baseDirectory, "Cyriren.SearchEngine.dll")), MetadataReference.CreateFromFile(Path.Combine(baseDirectory, "Cyriren.Mdm.dll"))
                 ]);
                 
                 return refs.ToArray();
@@ -232,7 +231,7 @@ namespace Cyriren.Mdm.Compiler
                 // Dependency injection abstractions are loaded from wherever the host's copy of
                 // IServiceCollection lives.
                 var depPath = Path.GetDirectoryName(typeof(IServiceCollection).Assembly.Location)!;
-                var sseRoot = AppContext.BaseDirectory;
+                var baseDirectory = AppContext.BaseDirectory;
                 
                 refs.AddRange([MetadataReference.CreateFromFile(Path.Combine(depPath, "Microsoft.Extensions.DependencyInjection.Abstractions.dll"))]);
 
@@ -240,9 +239,9 @@ namespace Cyriren.Mdm.Compiler
                 // not the server-side ones.
                 refs.AddRange([
                     
-                    MetadataReference.CreateFromFile(Path.Combine(sseRoot, "Cyriren.Search.dll")),
-                    MetadataReference.CreateFromFile(Path.Combine(sseRoot, "Cyriren.Presentation.dll")),
-                    MetadataReference.CreateFromFile(Path.Combine(sseRoot, "Cyriren.Mdm.Client.dll"))
+                    MetadataReference.CreateFromFile(Path.Combine(baseDirectory, "Cyriren.Search.dll")),
+                    MetadataReference.CreateFromFile(Path.Combine(baseDirectory, "Cyriren.Presentation.dll")),
+                    MetadataReference.CreateFromFile(Path.Combine(baseDirectory, "Cyriren.Mdm.Client.dll"))
 
                 ]);
                 

@@ -56,12 +56,12 @@ internal class DeleteModelHandler: MdmHttpRequestHandler
         }
 
         // запускаем свежий обработчик
-        var domainResponse2 = await interceptors[0].Delete(domainRequest, command, cancellationToken);
+        var interceptedResponse = await interceptors[0].Delete(domainRequest, command, cancellationToken);
 
         // возвращаем возможно модифицированный ответ
         return new DeleteModelApiResponse
         {
-            VersionId = domainResponse2.VersionId,
+            VersionId = interceptedResponse.VersionId,
         };
     }
 

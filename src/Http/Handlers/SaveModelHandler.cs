@@ -57,12 +57,12 @@ internal class SaveModelHandler : MdmHttpRequestHandler
         }
 
         // запускаем свежий обработчик
-        var domainResponse2 = await interceptors[0].Save(domainRequest, command, cancellationToken);
+        var interceptedResponse = await interceptors[0].Save(domainRequest, command, cancellationToken);
 
         // возвращаем возможно модифицированный ответ
         return new SaveModelApiResponse
         {
-            Entity = domainResponse2.Entity,
+            Entity = interceptedResponse.Entity,
         };
     }
 

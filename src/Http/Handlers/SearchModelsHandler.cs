@@ -54,12 +54,12 @@ internal class SearchModelsHandler : MdmHttpRequestHandler
         }
 
         // запускаем свежий обработчик
-        var domainResponse2 = await interceptors[0].Search(domainRequest, query, cancellationToken);
+        var interceptedResponse = await interceptors[0].Search(domainRequest, query, cancellationToken);
 
         // возвращаем возможно модифицированный ответ
         return new SearchModelsApiResponse
         {
-            Entities = domainResponse2.Entities,
+            Entities = interceptedResponse.Entities,
         };
     }
 

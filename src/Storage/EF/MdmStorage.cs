@@ -95,7 +95,7 @@ internal class MdmStorage(MdmDbContext dbContext, ILogger<MdmStorage> logger) : 
     {
         try
         {
-            var modelWithPart = await db.Models.AsNoTracking()
+            var modelWithVersion = await db.Models.AsNoTracking()
                 .Where(x => x.Type == modelType && x.Id == id && !x.IsDeleted)
                 .Join(
                     db.ModelsVersions,
@@ -109,9 +109,9 @@ internal class MdmStorage(MdmDbContext dbContext, ILogger<MdmStorage> logger) : 
                 )
                 .FirstOrDefaultAsync(cancellation);
 
-            if (modelWithPart == null) return null;
+            if (modelWithVersion == null) return null;
 
-            return BuildModelEntity(modelWithPart.Model, modelWithPart.Version);
+            return BuildModelEntity(modelWithVersion.Model, modelWithVersion.Version);
         }
         catch (Exception ex)
         {
@@ -179,12 +179,12 @@ internal class MdmStorage(MdmDbContext dbContext, ILogger<MdmStorage> logger) : 
             // skip it returns the unchanged current state. A null result means the model is
             // deleted or its current version row is missing, and the exception rolls the
             // transaction back.
-            var modelWithPart = await GetEntityById(db, modelType, model.Id, cancellation)
+            var modelWithVersion = await GetEntityById(db, modelType, model.Id, cancellation)
                 ?? throw new Exception("Error while reading entity.");
 
             await transaction.CommitAsync(cancellation);
 
-            return modelWithPart;
+            return modelWithVersion;
         }
         catch (Exception ex)
         {

@@ -53,9 +53,9 @@ internal class EntityModelRecordGenerator : CodeGenerator<ServerAssembly.Context
                 Builder.Build(nestedTypeContent, entity.NestedTypes[i]);
 
                 content.MergeUsing(nestedTypeContent);
-                foreach (var nstType in nestedTypeContent.Types)
+                foreach (var nestedType in nestedTypeContent.Types)
                 {
-                    content.Types.Add(nstType);
+                    content.Types.Add(nestedType);
                 }
             }
         }

@@ -42,7 +42,7 @@ internal class EntitySearchIndexClassGenerator : CodeGenerator<ServerAssembly.Co
 
             var propertyContent = new ServerAssembly.Contexts.SearchIndexTokensDeclarationScript()
             {
-                EntityTpe = entity
+                EntityType = entity
             };
             
             // A property for which no token generator's CanBuild returns true adds no statements.

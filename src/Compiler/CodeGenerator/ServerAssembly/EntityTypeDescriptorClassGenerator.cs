@@ -33,7 +33,7 @@ internal class EntityTypeDescriptorClassGenerator : CodeGenerator<ServerAssembly
 
         // Joins one ContainsText clause per searchable property with "|", for example Name and
         // Code give two clauses on separate lines.
-        StringBuilder v = new();
+        StringBuilder clauses = new();
         // A nested reference is searched through the tokens that the index declares for its nested
         // type's searchable properties, named "Parent_Child".
         var tokenNames = entity.Properties.Where(x => x.UseForSearch).SelectMany(x => x is MdmNestedTypeReferenceProperty
@@ -42,16 +42,16 @@ internal class EntityTypeDescriptorClassGenerator : CodeGenerator<ServerAssembly
         foreach (var tokenName in tokenNames)
         {
             // The separator goes before every clause except the first, so no dangling "|" is left.
-            if (v.Length != 0)
+            if (clauses.Length != 0)
             {
-                v.AppendLine("| ");
+                clauses.AppendLine("| ");
             }
-            v.Append($"doc[\"{tokenName}\"].ContainsText(term)");
+            clauses.Append($"doc[\"{tokenName}\"].ContainsText(term)");
         }
 
         // A blank or null term produces the match-everything query, and so does any term when
         // there is no searchable property to look in.
-        if (v.Length == 0) v.Append("doc.Any");
+        if (clauses.Length == 0) clauses.Append("doc.Any");
         mainType.AddMethod(CSharpCodeFactory.Func<Query>("BuildSimpleSearchQuery", true)
                 .Public()
                 .Override()
@@ -62,7 +62,7 @@ internal class EntityTypeDescriptorClassGenerator : CodeGenerator<ServerAssembly
                         var query = string.IsNullOrWhiteSpace(term)
                             ? Query.Build(x => x.Any)
                             : Query.Build(doc =>
-                                {v}
+                                {clauses}
                             );
                         return query;
 """)

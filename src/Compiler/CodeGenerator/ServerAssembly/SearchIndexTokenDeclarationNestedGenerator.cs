@@ -19,7 +19,7 @@ internal class SearchIndexTokenDeclarationNestedGenerator : CodeGenerator<Server
 
     public override void Build(Contexts.SearchIndexTokensDeclarationScript content, Metadata.MdmNestedTypeReferenceProperty property)
     {
-        var collections = this.ResolveSearchPropertiesFor(content.EntityTpe, property);
+        var collections = this.ResolveSearchPropertiesFor(content.EntityType, property);
 
         // An unresolved reference type, or one with no searchable child properties, adds no
         // tokens.

@@ -13,7 +13,7 @@ internal class ServerScriptGenerator : CodeGenerator<ServerAssembly.Contexts.Ser
     public override void Build(Contexts.ServerScript content, Metadata.MdmModule module)
     {
         // Split then Join on '.' gives back the module name unchanged.
-        var rootNs = CSharpCodeFactory.Namespace(string.Join('.', module.Name.Split('.')));
+        var moduleNamespace = CSharpCodeFactory.Namespace(string.Join('.', module.Name.Split('.')));
 
         for (var i = 0; i < module.Entities.Count; i++)
         {
@@ -25,10 +25,10 @@ internal class ServerScriptGenerator : CodeGenerator<ServerAssembly.Contexts.Ser
 
             // AddTypes returns a new namespace, so the result must be reassigned or the types are
             // lost.
-            rootNs = rootNs.AddTypes(entityContent.Types.ToArray());
+            moduleNamespace = moduleNamespace.AddTypes(entityContent.Types.ToArray());
         }
 
-        content.Namespaces.Add(rootNs);
+        content.Namespaces.Add(moduleNamespace);
 
     }
 }
