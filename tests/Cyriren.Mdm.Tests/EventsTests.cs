@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Cyriren.Mdm.Tests;
 
 /// <summary>
-/// Job 15: a client connected to the events hub is told of saves, deletes and publications, and
+/// A client connected to the events hub is told of saves, deletes and publications, and
 /// the clients manager tracks its connection.
 /// </summary>
 public class EventsTests(MdmHost host) : IClassFixture<MdmHost>

@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Cyriren.Mdm.Tests;
 
 /// <summary>
-/// Job 7: interceptors that the host registers wrap the server call, the first registered outermost.
+/// Interceptors that the host registers wrap the server call, the first registered outermost.
 /// </summary>
 public class InterceptorsTests(MdmHost host) : IClassFixture<MdmHost>
 {

@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Cyriren.Mdm.Tests;
 
 /// <summary>
-/// Jobs 1 to 6 through the host over HTTP. Each test uses an entity type of its own.
+/// Saving, reading and deleting models through the host over HTTP. Each test uses an entity type of its own.
 /// </summary>
 public class ModelsTests(MdmHost host) : IClassFixture<MdmHost>
 {

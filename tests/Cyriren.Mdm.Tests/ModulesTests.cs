@@ -9,7 +9,7 @@ using Cyriren.Mdm.Storage;
 namespace Cyriren.Mdm.Tests;
 
 /// <summary>
-/// Jobs 11 to 14: drafts, publishing, runtimes, and the search index of a module's entity types.
+/// Drafts, publishing, runtimes, and the search index of a module's entity types.
 /// </summary>
 public class ModulesTests : IAsyncLifetime
 {

@@ -38,7 +38,7 @@ public class PersonDescriptor : EntityTypeDescriptor<Person>
 }
 
 /// <summary>
-/// Jobs 8 to 10: a type declared in code gets an index from stored models, kept in step by save and
+/// A type declared in code gets an index from stored models, kept in step by save and
 /// delete, and searched by search/simple and the search API.
 /// </summary>
 public class SearchTests(MdmHost host) : IClassFixture<MdmHost>

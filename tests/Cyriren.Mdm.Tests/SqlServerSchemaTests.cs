@@ -9,7 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Cyriren.Mdm.Tests;
 
 /// <summary>
-/// Job 16, with no SQL Server: the context that AddMdmServer gives for DataProvider SqlServer has
+/// With no SQL Server at hand: the context that AddMdmServer gives for DataProvider SqlServer has
 /// migrations that match its model and create every table, column and index of it.
 /// </summary>
 public class SqlServerSchemaTests
